@@ -101,6 +101,8 @@ namespace galvoRio
         TimeLimited = 10,
         [Description("Subscription - Time Limited")]
         TimeLimitedSubscription = 11,
+        [Description("Evaluation")]
+        Evaluation = 20,
     }
     /// <summary>
     /// Enumeration list of possible result codes
@@ -112,6 +114,9 @@ namespace galvoRio
         /// each must match the service's number exactly.
         /// </summary>
         InvalidProductID = 5010, //the product ID is not recognized as a primary key in Account Master.
+        InvalidProductVersion = 5011, //the product version is not recognized for the product.
+        InvalidTrialLicense = 5012, //the trial license is not valid for this installation.
+        UnexpectedLicenseRevocation = 5013, //the license was revoked on the server.
         /// <summary>
         /// An installation ID the service does not recognise.
         /// </summary>
