@@ -2,35 +2,12 @@ using com.softwarekey.Client.Licensing;
 using daldeRex;
 using galvoRio;
 using galvoRio.Utils;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Security.Tests;
 
-public class LicenseManagerTests : IDisposable
+public class LicenseManagerTests(StandInServer server) : LicenseTestBase(server)
 {
-    private readonly string _folder = Directory.CreateTempSubdirectory("galvoRio-tests").FullName;
-
-    public LicenseManagerTests()
-    {
-        SoloConfiguration.LicenseFilePath = Path.Combine(_folder, "license.xml");
-    }
-
-    public void Dispose() => Directory.Delete(_folder, true);
-
-    internal static IServiceProvider BuildServices()
-    {
-        var services = new ServiceCollection();
-        services.AddSingleton<ITWLog, NullLog>();
-        services.AddSoftwarekeyLicense(new ConfigurationBuilder().Build());
-        return services.BuildServiceProvider();
-    }
-
-    internal static GalvoRioSoftwareKey CreateManager() =>
-        (GalvoRioSoftwareKey)BuildServices().GetRequiredService<IGalvoRioSoftwareKey>();
-
     [Fact]
     public void AddSoftwarekeyLicense_ResolvesOneSharedManager()
     {
@@ -105,11 +82,75 @@ public class LicenseManagerTests : IDisposable
 
         Assert.Equal(expected, license.DetermineLicenseType());
     }
-}
 
-internal class NullLog : ITWLog
-{
-    public void Info(string message) { }
-    public void Debug(string message) { }
-    public void Error(string message, Exception exception = null) { }
+    [Fact]
+    public void ActivateOnline_UnknownLicense_IsRefusedWithTheServiceCode()
+    {
+        var manager = CreateManager();
+
+        Assert.False(manager.ActivateOnline(123456, "secret"));
+        Assert.Equal("5009: The license ID or password was not recognised.", manager.GenerateLicenseErrorString());
+        Assert.False(File.Exists(SoloConfiguration.LicenseFilePath));
+    }
+
+    [Fact]
+    public async Task RefreshLicenseAsync_IsRefusedWhileTheServerIsOnline()
+    {
+        var manager = CreateManager();
+
+        Assert.False(await manager.RefreshLicenseAsync());
+        Assert.True(manager.IsServerOnline);
+        Assert.Equal("5015: The installation ID was not recognised.", manager.GenerateLicenseErrorString());
+    }
+
+    [Fact]
+    public async Task RefreshLicenseAsync_WithNothingListening_ReadsOffline()
+    {
+        PointAtClosedPort();
+        var manager = CreateManager();
+
+        Assert.False(await manager.RefreshLicenseAsync());
+        Assert.False(manager.IsServerOnline);
+        Assert.StartsWith("9101: The licence service could not be reached.", manager.GenerateLicenseErrorString());
+    }
+
+    [Fact]
+    public async Task CheckInstallationStatus_IsRefusedAndKeepsTheLicenseFile()
+    {
+        File.WriteAllText(SoloConfiguration.LicenseFilePath, "<License />");
+        var manager = CreateManager();
+
+        Assert.False(await manager.CheckInstallationStatusAsync());
+        Assert.True(File.Exists(SoloConfiguration.LicenseFilePath));
+    }
+
+    [Fact]
+    public void Deactivate_IsRefusedAndKeepsTheLicenseFile()
+    {
+        File.WriteAllText(SoloConfiguration.LicenseFilePath, "<License />");
+        var manager = CreateManager();
+
+        Assert.False(manager.Deactivate());
+        Assert.StartsWith("5015: ", manager.GenerateLicenseErrorString());
+        Assert.True(File.Exists(SoloConfiguration.LicenseFilePath));
+    }
+
+    [Fact]
+    public void ToString_IsEmptyForALicenseNeverSigned()
+    {
+        var manager = CreateManager();
+
+        Assert.True(manager.IsRefreshLicenseAttemptDue);
+        Assert.True(manager.IsRefreshLicenseRequired);
+        Assert.Equal(string.Empty, manager.ToString());
+    }
+
+    [Fact]
+    public async Task IsServiceAvailableAsync_OnlyForAnAnsweringServer()
+    {
+        Assert.True(await Utility.IsServiceAvailableAsync(WebServiceHelper.ServiceAddress));
+        PointAtClosedPort();
+        Assert.False(await Utility.IsServiceAvailableAsync(WebServiceHelper.ServiceAddress));
+        Assert.False(await Utility.IsServiceAvailableAsync("not an address"));
+    }
 }

@@ -549,7 +549,7 @@ namespace galvoRio
         private async Task<bool> IsSoloUpAsync()
         {
             _log?.Info("Testing if the license service is available");
-            return await Utility.IsServiceAvailableAsync("https://secure.softwarekey.com", _log);
+            return await Utility.IsServiceAvailableAsync(WebServiceHelper.ServiceAddress, _log);
         }
 
         private bool LicenseDeactivateOnServer()
@@ -718,6 +718,7 @@ namespace galvoRio
 
         public async Task<bool> RefreshLicenseAsync()
         {
+            IsServerOnline = await IsSoloUpAsync();
             return await Task.Run(() => RefreshLicense());
         }
 
