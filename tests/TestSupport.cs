@@ -51,7 +51,7 @@ public abstract class LicenseTestBase : IClassFixture<StandInServer>, IDisposabl
     internal static IServiceProvider BuildServices()
     {
         var services = new ServiceCollection();
-        services.AddSingleton<ITWLog, NullLog>();
+        services.AddSingleton<ITWLog, TestLog>();
         services.AddSoftwarekeyLicense(new ConfigurationBuilder().Build());
         return services.BuildServiceProvider();
     }
@@ -63,9 +63,10 @@ public abstract class LicenseTestBase : IClassFixture<StandInServer>, IDisposabl
         Environment.SetEnvironmentVariable("SOLO_SERVER_URL", $"http://127.0.0.1:{StandInServer.FreePort()}");
 }
 
-internal class NullLog : ITWLog
+internal class TestLog : ITWLog
 {
+    public List<string> Errors { get; } = new();
     public void Info(string message) { }
     public void Debug(string message) { }
-    public void Error(string message, Exception exception = null) { }
+    public void Error(string message, Exception exception = null) => Errors.Add(message);
 }

@@ -738,6 +738,7 @@ namespace galvoRio
             // Validate can refresh from the server and delete the licence file, so it runs before
             // any status text is built from the licence.
             IsLicenseValid = Validate();
+            IsValid = IsLicenseValid;
 
             var registered = new StringBuilder();
 

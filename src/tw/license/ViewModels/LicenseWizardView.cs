@@ -144,6 +144,9 @@ internal partial class LicenseWizardView : ObservableValidator, ILicenseWizardVi
 
     public void GetLicenseInfo()
     {
+        RefreshLicenseEnabled = _softwarekey.RefreshOK;
+        DeactivateLicenseEnabled = _softwarekey.DeactivateOK;
+        PurchaseLicenseEnabled = !_softwarekey.IsLicenseValid;
     }
 
     private async Task OpenWebsiteAsync()
