@@ -114,10 +114,10 @@ namespace galvoRio
                 // counted from SignatureDate against UTC now. For example, with attempt 7 and
                 // require 30, a licence signed 10 days ago is due.
                 if (SoloConfiguration.RefreshLicenseAlwaysRequired
-                    && SoloConfiguration.RefreshLicenseAttemptFrequency              > 0
+                    && SoloConfiguration.RefreshLicenseAttemptFrequency > 0
                     && (time_since_last_check.TotalDays > SoloConfiguration.RefreshLicenseAttemptFrequency
                         || (SoloConfiguration.RefreshLicenseRequireFrequency > 0
-                            && time_since_last_check.TotalDays                       > SoloConfiguration.RefreshLicenseRequireFrequency)))
+                            && time_since_last_check.TotalDays > SoloConfiguration.RefreshLicenseRequireFrequency)))
                 {
                     return true;
                 }
@@ -135,7 +135,7 @@ namespace galvoRio
 
                 // A required frequency of zero means a refresh is never required.
                 if (SoloConfiguration.RefreshLicenseAlwaysRequired
-                    && SoloConfiguration.RefreshLicenseRequireFrequency              > 0
+                    && SoloConfiguration.RefreshLicenseRequireFrequency > 0
                     && time_since_last_check.TotalDays > SoloConfiguration.RefreshLicenseRequireFrequency)
                 {
                     return true;
@@ -245,8 +245,7 @@ namespace galvoRio
             {
                 // Counted back from the required date. With require 30 and attempt 7, the required
                 // date is signature plus 30 days and this date is signature plus 23 days.
-                DateTime next_attempt = NextRefreshRequiredDate.AddDays(-SoloConfiguration.RefreshLicenseAttemptFrequency);
-                return next_attempt;
+                return NextRefreshRequiredDate.AddDays(-SoloConfiguration.RefreshLicenseAttemptFrequency);
             }
         }
 
@@ -254,15 +253,14 @@ namespace galvoRio
         {
             get
             {
-                DateTime next_attempt = SignatureDate.AddDays(SoloConfiguration.RefreshLicenseRequireFrequency);
-                return next_attempt;
+                return SignatureDate.AddDays(SoloConfiguration.RefreshLicenseRequireFrequency);
             }
         }
 
         /// <summary>
         /// The helper is static, so every instance shares it.
         /// </summary>
-        internal WebServiceHelper WebServiceHelper => m_WebServiceHelper;
+        internal WebServiceHelper WebServiceHelper => _webServiceHelper;
 
         internal string GenerateLicenseErrorString()
         {
@@ -278,11 +276,11 @@ namespace galvoRio
                     str.Append(_solo.LastError.ErrorNumber);
                     str.Append(": ");
                     str.Append("License not effective until ");
-                    DateTime expires         = _solo.EffectiveStartDate.ToLocalTime();
+                    DateTime expires = _solo.EffectiveStartDate.ToLocalTime();
                     // The cast truncates and counts from local midnight today. A start 2.5 days
                     // after midnight shows "2 days", exactly one day shows "tomorrow", and
                     // anything under one day shows the start time today.
-                    var      days_to_validate = (int)expires.Subtract(DateTime.Now.Date).TotalDays;
+                    var days_to_validate = (int)expires.Subtract(DateTime.Now.Date).TotalDays;
                     if (days_to_validate > 1)
                     {
                         str.Append(expires.ToLongDateString());
@@ -360,7 +358,7 @@ namespace galvoRio
                     // Same truncation as the not-yet-effective message: a difference under one
                     // whole day reads "today" with the local end time, and exactly one day reads
                     // "tomorrow".
-                    System.TimeSpan ts = EffectiveEndDate.ToLocalTime().Subtract(DateTime.Now.Date);
+                    TimeSpan ts = EffectiveEndDate.ToLocalTime().Subtract(DateTime.Now.Date);
                     str.Append(" - Expires ");
                     if ((int)ts.TotalDays < 1)
                     {
@@ -421,7 +419,7 @@ namespace galvoRio
         internal static bool ShouldLicenseBeRevoked(int webServiceResultCode)
         {
             // License is not valid; check if it is invalid because it has been moved.
-            var code      = (WebServiceResultCodes)webServiceResultCode;
+            var code = (WebServiceResultCodes)webServiceResultCode;
             if (code == WebServiceResultCodes.InvalidProductID
                 || code == WebServiceResultCodes.InvalidProductVersion
                 || code == WebServiceResultCodes.InvalidTrialLicense
@@ -505,9 +503,9 @@ namespace galvoRio
         /// Requests an updated license from a license server and returns the result along with the license content
         /// </summary>
         /// <returns>True and the license file content on success, False on failure</returns>
-        private ( bool, string) AttemptToRefreshLicenseContentFromServer()
+        private (bool, string) AttemptToRefreshLicenseContentFromServer()
         {
-            string                   license_file_content = string.Empty;
+            string license_file_content = string.Empty;
             var license_refresh_site = new XmlLicenseFileService();
             license_refresh_site.Url = WebServiceHelper.M_XMLLICENSEFILESERVICEURL;
 
@@ -574,7 +572,7 @@ namespace galvoRio
         public bool ActivateOnline(int licenseId, string password)
         {
             var license_activation_content = string.Empty;
-            var license_activate_site      = new XmlActivationService();
+            var license_activate_site = new XmlActivationService();
             license_activate_site.Url = WebServiceHelper.M_XMLACTIVATIONSERVICEURL;
             // On failure LastError holds the reason and no file is written.
             if (!_solo.ActivateInstallationLicenseFile(licenseId, password, license_activate_site, ref license_activation_content))
@@ -589,13 +587,11 @@ namespace galvoRio
         
         public DateTime CalculateNewEffectiveEndDate(int duration, bool extendExisting)
         {
-            int days_remain;
             // The extension applies only when duration is positive and extendExisting is set. Both
             // operands of & are always evaluated.
             if (duration > 0 & extendExisting)
             {
-                DateTime expires = EffectiveEndDate;
-                days_remain = (int)expires.Subtract(DateTime.UtcNow.Date).TotalDays;
+                var days_remain = (int)EffectiveEndDate.Subtract(DateTime.UtcNow.Date).TotalDays;
                 // add any 'days' remaining if positive
                 if (days_remain > 0)
                 {
@@ -607,10 +603,9 @@ namespace galvoRio
 
             }
 
-            DateTime date_value = DateTime.UtcNow;
             // The result is UTC midnight plus the duration, so a zero duration returns today's
             // date.
-            return date_value.Date.AddDays(duration);
+            return DateTime.UtcNow.Date.AddDays(duration);
         }
 
         public bool CheckInstallationStatus()
@@ -688,7 +683,7 @@ namespace galvoRio
             // reference https://secure.softwarekey.com/solo/Reference/ErrorCodes
             if (!license_content_refreshed)
             {
-                _log?.Debug($"License refresh is not OK, checking...");
+                _log?.Debug("License refresh is not OK, checking...");
                 // license should be revoked so the license file needs to be deleted
                 if (ShouldLicenseBeRevoked(_solo.LastError.ExtendedErrorNumber))
                 {
@@ -700,7 +695,7 @@ namespace galvoRio
                     return false;
                 }
 
-                _log?.Debug($"License refresh failed but does not need to be revoked.");
+                _log?.Debug("License refresh failed but does not need to be revoked.");
                 return false;
 
             }
@@ -708,7 +703,7 @@ namespace galvoRio
             // Check updated file, write if OK.
             if (!SaveLicenseFile(license_file_content))
             {
-                _log?.Debug($"License saved failed, could not save license file.");
+                _log?.Debug("License saved failed, could not save license file.");
                 return false;
             }
 
@@ -837,8 +832,6 @@ namespace galvoRio
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private static WebServiceHelper m_WebServiceHelper = new();
-
-
+        private static WebServiceHelper _webServiceHelper = new();
     }
 }
