@@ -11,7 +11,7 @@ namespace galvoRio;
 public class LicenseConfig
 {
     public LicenseConfig() { }
-};
+}
 
 public static class DependencyInjectionExtensions
 {

@@ -56,7 +56,7 @@ namespace galvoRio
         #region Functions
         /// <summary>Check installation status</summary>
         /// <returns>Boolean indicating valid installation status</returns>
-        public bool CheckInstallationStatus();
+        bool CheckInstallationStatus();
         /// <summary>
         /// Deactivates a license stored in the user's profile.
         /// </summary>

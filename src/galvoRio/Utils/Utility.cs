@@ -20,9 +20,9 @@ namespace galvoRio.Utils
         /// If the network connection is up, it does not mean that the server is available.
         /// Need to use IsServiceAvailableAsync to pinpoint the availability.
         /// </remarks>
-        /// <param name="_log">Pre-existing ITWLog implementation</param>
+        /// <param name="log">Pre-existing ITWLog implementation</param>
         /// <returns>True if the connection seems OK</returns>
-        internal static bool IsInternetAvailable(ITWLog? _log = null)
+        internal static bool IsInternetAvailable(ITWLog? log = null)
         {
             try
             {
@@ -34,7 +34,7 @@ namespace galvoRio.Utils
             {
                 // Failure to query the adapters is treated as offline so callers never see an
                 // exception.
-                _log?.Error("Failed to check if the network is available", ex);
+                log?.Error("Failed to check if the network is available", ex);
                 return false;
             }
         }
@@ -42,13 +42,13 @@ namespace galvoRio.Utils
         /// Tests if a connection to the specified server can be established
         /// </summary>
         /// <param name="http_location">Location of the server</param>
-        /// <param name="_log">Pre-existing ITWLog implementation</param>
+        /// <param name="log">Pre-existing ITWLog implementation</param>
         /// <returns>True if the service responds</returns>
-        internal static async Task<bool> IsServiceAvailableAsync(string http_location, ITWLog? _log = null)
+        internal static async Task<bool> IsServiceAvailableAsync(string http_location, ITWLog? log = null)
         {
             // A machine with no usable network interface returns false here without attempting the
             // request, so no HTTP call or timeout is spent.
-            if (!IsInternetAvailable(_log))
+            if (!IsInternetAvailable(log))
                 return false;
 
             // The client is created and disposed per call, so each check opens its own connection
@@ -66,7 +66,7 @@ namespace galvoRio.Utils
             {
                 // Unreachable hosts, bad URLs and timeouts all end here and are reported as
                 // unavailable rather than thrown to the caller.
-                _log?.Error("Failed to connect to " + http_location, ex);
+                log?.Error("Failed to connect to " + http_location, ex);
                 return false;
             }
         }

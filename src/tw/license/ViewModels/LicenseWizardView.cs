@@ -12,7 +12,6 @@ namespace tw.license.ViewModels;
 internal partial class LicenseWizardView : ObservableValidator, ILicenseWizardView
 {
     // Private fields
-    string _license_id;
     string _licenseID;
     /// <summary>
     /// The toolkit generates a LicenseManagerLoaded property with change notification from this
@@ -133,10 +132,9 @@ internal partial class LicenseWizardView : ObservableValidator, ILicenseWizardVi
     /// </summary>
     public void InitializeComponent()
     {
-        bool serverOnline = _softwarekey.IsServerOnline;
-        if(serverOnline)
+        if(_softwarekey.IsServerOnline)
         {
-            LicenseManagerLoaded = serverOnline;
+            LicenseManagerLoaded = true;
         }
 
         _log?.Debug("License Wizard is initialized.");
